@@ -7,7 +7,7 @@ using System.Drawing.Text;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using ScreenGo.Ui;
+using static ScreenGo.Ui;
 
 namespace ScreenGo;
 
@@ -586,7 +586,8 @@ internal sealed class EditorForm : DarkForm
     {
         try
         {
-            using var result = Render();
+            // Not disposed: under Mono the clipboard keeps this very bitmap and reads it on paste.
+            var result = Render();
             // The clipboard throws while another program holds it, so any failure is reported as
             // busy.
             Clipboard.SetImage(result);

@@ -14,7 +14,7 @@ sealed class HomeForm : DarkForm
     readonly FlowLayoutPanel thumbs;
     readonly Label empty;
     readonly ToolTip tips = new ToolTip();
-    string shownFiles = "";
+    string? shownFiles;
 
     public event EventHandler? HiddenToTray;
 
@@ -121,7 +121,7 @@ sealed class HomeForm : DarkForm
         {
             var tile = new ThumbTile(file, tileSize) { Margin = new Padding(S(4)) };
             // Each iteration has its own file variable, so every tile opens its own capture.
-            tile.Click += (_, _) => openFile(file);
+            tile.MouseClick += (_, e) => { if (e.Button == MouseButtons.Left) openFile(file); };
             tile.ContextMenuStrip = TileMenu(file);
             tips.SetToolTip(tile, Path.GetFileName(file));
             thumbs.Controls.Add(tile);

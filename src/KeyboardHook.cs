@@ -124,7 +124,7 @@ sealed class KeyboardHook : IDisposable
                 }
 
                 // Both key down and key up are swallowed, not only the up that raises the event.
-                return 1; // swallow so Windows' own print screen never fires
+                return (IntPtr)1; // swallow so Windows' own print screen never fires
             }
         }
 
