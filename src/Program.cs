@@ -25,6 +25,9 @@ static class Program
         home.HiddenToTray += (_, _) =>
             tray.ShowBalloonTip(3000, "ScreenGo", "ScreenGo is still running. Find it here in the tray.", ToolTipIcon.Info);
         tray.Visible = true;
+        // PrtScn anywhere takes the same capture as the button, on the UI thread.
+        using var hook = new KeyboardHook();
+        hook.PrintScreen += () => home.BeginInvoke(new Action(() => Capture()));
 
         Application.Run(home);
         tray.Visible = false;
