@@ -38,6 +38,22 @@ public class EditorTests
             return Pixel(File, x, y);
         }
 
+        /// <summary>Clicks with the Text tool and answers its dialog with the words.</summary>
+        public void AddText(string words, int x, int y)
+        {
+            using var answer = new System.Windows.Forms.Timer { Interval = 50 };
+            answer.Tick += (_, _) =>
+            {
+                var prompt = Application.OpenForms.OfType<TextPrompt>().FirstOrDefault();
+                if (prompt is null) return;
+                answer.Stop();
+                Find<TextBox>(prompt).Single().Text = words;
+                Find<GlowButton>(prompt).Single(b => b.Text == "Add").PerformClick();
+            };
+            answer.Start();
+            Raise(Canvas, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+        }
+
         public void Dispose() => Form.Close();
     }
 
@@ -61,19 +77,8 @@ public class EditorTests
         editor.Tool(7, 0);
         Drag(canvas, 100, 80, 160, 120);
 
-        // The Text tool asks for its words in a dialog; this answers it once it is up.
         editor.Tool(6, 0);
-        using var answer = new System.Windows.Forms.Timer { Interval = 50 };
-        answer.Tick += (_, _) =>
-        {
-            var prompt = Application.OpenForms.OfType<TextPrompt>().FirstOrDefault();
-            if (prompt is null) return;
-            answer.Stop();
-            Find<TextBox>(prompt).Single().Text = "WWWW";
-            Find<GlowButton>(prompt).Single(b => b.Text == "Add").PerformClick();
-        };
-        answer.Start();
-        Raise(canvas, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 200, 0));
+        editor.AddText("WWWW", 20, 200);
 
         Key(editor.Form, Keys.Control | Keys.S);
         using var saved = Captures.Load(editor.File);
@@ -157,18 +162,10 @@ public class EditorTests
         Assert.Equal("No text found in this screenshot", Status(editor.Form));
 
         editor.Tool(6, 5);
-        using var answer = new System.Windows.Forms.Timer { Interval = 50 };
-        answer.Tick += (_, _) =>
-        {
-            if (Application.OpenForms.OfType<TextPrompt>().FirstOrDefault() is { } prompt)
-            {
-                Find<TextBox>(prompt).Single().Text = "Hello World";
-                Find<GlowButton>(prompt).Single(b => b.Text == "Add").PerformClick();
-            }
-            Application.OpenForms.OfType<OcrResultForm>().FirstOrDefault()?.Close();
-        };
-        answer.Start();
-        Raise(editor.Canvas, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 40, 100, 0));
+        editor.AddText("Hello World", 40, 100);
+        using var closeResult = new System.Windows.Forms.Timer { Interval = 50 };
+        closeResult.Tick += (_, _) => Application.OpenForms.OfType<OcrResultForm>().FirstOrDefault()?.Close();
+        closeResult.Start();
         Click(copyText);
         Pump(() => Status(editor.Form).StartsWith("Text copied"));
         Assert.Equal("Hello World", Clipboard.GetText());
