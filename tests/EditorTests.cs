@@ -61,21 +61,17 @@ public class EditorTests
     public void EveryToolDrawsIntoTheSavedFile()
     {
         using var editor = new Editor();
-        var canvas = editor.Canvas;
-        editor.Tool(0, 0);
-        Drag(canvas, 20, 20, 80, 20);
-        editor.Tool(1, 1);
-        Drag(canvas, 20, 60, 150, 60);
-        editor.Tool(2, 2);
-        Drag(canvas, 20, 100, 150, 100);
-        editor.Tool(3, 3);
-        Drag(canvas, 200, 20, 300, 80);
-        editor.Tool(4, 5);
-        Drag(canvas, 200, 100, 300, 160);
-        editor.Tool(5, 3);
-        Drag(canvas, 20, 140, 150, 180);
-        editor.Tool(7, 0);
-        Drag(canvas, 100, 80, 160, 120);
+        // Tool, colour and drag: pen, arrow, line, rectangle, circle, highlighter, then a blur over the line.
+        int[][] strokes =
+        [
+            [0, 0, 20, 20, 80, 20], [1, 1, 20, 60, 150, 60], [2, 2, 20, 100, 150, 100], [3, 3, 200, 20, 300, 80],
+            [4, 5, 200, 100, 300, 160], [5, 3, 20, 140, 150, 180], [7, 0, 100, 80, 160, 120],
+        ];
+        foreach (var s in strokes)
+        {
+            editor.Tool(s[0], s[1]);
+            Drag(editor.Canvas, s[2], s[3], s[4], s[5]);
+        }
 
         editor.Tool(6, 0);
         editor.AddText("WWWW", 20, 200);
