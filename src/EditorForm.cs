@@ -89,10 +89,9 @@ internal sealed class EditorForm : DarkForm
         foreach (var (tool, icon, tip) in ToolList)
         {
             var button = new IconButton { Glyph = icon };
-            var chosen = tool;
-            button.Click += (_, _) => SelectTool(chosen);
+            button.Click += (_, _) => SelectTool(tool);
             tips.SetToolTip(button, tip);
-            toolButtons[chosen] = button;
+            toolButtons[tool] = button;
             rail.Controls.Add(button);
         }
 
@@ -109,8 +108,7 @@ internal sealed class EditorForm : DarkForm
                 Size = new Size(S(34), S(34)),
                 Location = new Point(x, (S(76) - S(34)) / 2)
             };
-            var picked = paletteColor;
-            dot.Click += (_, _) => SelectColor(picked);
+            dot.Click += (_, _) => SelectColor(paletteColor);
             dots.Add(dot);
             bottom.Controls.Add(dot);
             x += S(36);
