@@ -105,11 +105,10 @@ sealed class KeyboardHook : IDisposable
     {
         if (nCode >= 0)
         {
-            // In the hook struct, the virtual key sits at offset 0 and the flags at offset 8. 0x2C
-            // is the Print Screen key.
+            // In the hook struct, the virtual key sits at offset 0 and the flags at offset 8.
             var vk = Marshal.ReadInt32(lParam);
             var alt = (Marshal.ReadInt32(lParam, 8) & LLKHF_ALTDOWN) != 0;
-            if (vk == 0x2C && !alt)
+            if (vk == (int)Keys.PrintScreen && !alt)
             {
                 var message = (int)wParam;
                 if (message == WM_KEYUP || message == WM_SYSKEYUP)
