@@ -24,7 +24,7 @@ internal sealed class CanvasHost : Panel
     /// <summary>
     /// Only its Bounds is read here, to place the glow. Assigning it does not invalidate the host.
     /// </summary>
-    public Control Picture { get; set; }
+    public Control? Picture { get; set; }
 
     public CanvasHost()
     {
@@ -277,7 +277,7 @@ internal sealed class ColorDot : Control
 
 internal sealed class ThumbTile : Control
 {
-    private readonly Bitmap thumb;
+    private readonly Bitmap? thumb;
     private bool hover;
 
     public string FilePath { get; }

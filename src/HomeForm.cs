@@ -131,10 +131,10 @@ sealed class HomeForm : DarkForm
     ContextMenuStrip TileMenu(string file)
     {
         var menu = Ui.Menu();
-        menu.Items.Add("Open", null!, (_, _) => openFile(file));
-        menu.Items.Add("Show in folder", null!, (_, _) => ShowInFolder(file));
+        menu.Items.Add("Open", null, (_, _) => openFile(file));
+        menu.Items.Add("Show in folder", null, (_, _) => ShowInFolder(file));
         menu.Items.Add(new ToolStripSeparator());
-        menu.Items.Add("Delete", null!, (_, _) =>
+        menu.Items.Add("Delete", null, (_, _) =>
         {
             // A failed delete is ignored. The reload that follows keeps showing the file if it
             // still exists.
