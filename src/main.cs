@@ -21,12 +21,12 @@ internal static class Config
 //  The glyphs the controls can draw.
 // ===========================================================================
 
+/// <summary>
+/// Each member has a fixed number, so reordering the list or adding members does not change
+/// existing values. Picture serves as ThumbTile's placeholder glyph.
+/// </summary>
 internal enum IconKind
 {
-    /// <summary>
-    /// Each member has a fixed number, so reordering the list or adding members does not change
-    /// existing values. Picture serves as ThumbTile's placeholder glyph.
-    /// </summary>
     Camera = 0,
     Pen = 1,
     Arrow = 2,
